@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Insomniate
+{
+    public partial class App : Application
+    {
+    }
+}
