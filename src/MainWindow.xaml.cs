@@ -94,9 +94,9 @@ namespace Insomniate
                 string version = infoXml.DocumentElement.SelectSingleNode("/app/info/version").InnerText;
                 string vinfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
 
-                // Plain string comparison of the two version strings; a positive result means the
-                // remote one sorts after the local one.
-                if (version.CompareTo(vinfo) > 0)
+                // Compared as version numbers, so 1.10 is newer than 1.9; the local build's
+                // "+commit" suffix is left out.
+                if (new Version(version) > new Version(vinfo.Split('+')[0]))
                 {
                     //Show update button in app
                     update.Visibility = Visibility.Visible;
@@ -492,7 +492,8 @@ namespace Insomniate
         private void ExitApp(object sender, EventArgs e)
         {
             minimized.Visible = false;
-            // The icon is hidden first so it disappears at once instead of staying in the tray.
+            updateNotify?.Dispose();
+            // The icons are removed first so they disappear at once instead of staying in the tray.
             System.Windows.Application.Current.Shutdown();
         }
 
